@@ -6,22 +6,216 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
+    // The engine's part: the scenes, the frame loop, and the printed log
     public static class Engine
     {
         public static readonly List<string> log = new List<string>();
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<Object> destroyQueue = new List<Object>();
-        internal static readonly List<(MonoBehaviour owner, IEnumerator routine)> coroutines = new List<(MonoBehaviour, IEnumerator)>();
+        private static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
+        private static readonly List<Object> destroyQueue = new List<Object>();
+        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        private static readonly HashSet<Component> started = new HashSet<Component>();
+        private static List<(Collider2D, Collider2D)> touching = new List<(Collider2D, Collider2D)>();
+        private static List<Component> awaiting; // components added while a scene is built: woken once it stands
+        private static string sceneToLoad;
 
+        public static string sceneName { get; private set; }
         public static IEnumerable<GameObject> Objects => objects;
+
+        public static void AddScene(string name, Action build)
+        {
+            scenes.RemoveAll(scene => scene.name == name);
+            scenes.Add((name, build));
+        }
+
+        // A prefab: an asset, never in the scene
+        public static GameObject Prefab(string name)
+        {
+            var prefab = new GameObject(name);
+            objects.Remove(prefab);
+            return prefab;
+        }
+
+        // Starts afresh at game time 0 with the named scene
+        public static void Open(string name)
+        {
+            log.Clear();
+            Time.frameCount = 0;
+            Time.time = 0f;
+            Input.down.Clear();
+            Load(name);
+        }
+
+        public static void Frame(IEnumerable<KeyCode> keysDown)
+        {
+            Time.frameCount++;
+            Time.time = Time.frameCount * Time.deltaTime;
+            Input.up = Input.down;
+            Input.down = new HashSet<KeyCode>(keysDown);
+
+            foreach (MonoBehaviour behaviour in Running().Where(b => started.Add(b)).ToList())
+            {
+                Call(behaviour, "Start");
+            }
+            Triggers();
+            foreach (MonoBehaviour behaviour in Running().ToList())
+            {
+                Call(behaviour, "Update");
+            }
+            foreach (Coroutine coroutine in coroutines.ToList())
+            {
+                if (coroutine.owner == null) coroutines.Remove(coroutine);
+                else if (coroutine.frame < Time.frameCount && coroutine.resumeAt <= Time.time) coroutine.Step();
+            }
+
+            foreach (Object obj in destroyQueue.ToList())
+            {
+                Remove(obj);
+            }
+            destroyQueue.Clear();
+            if (sceneToLoad != null) Load(sceneToLoad);
+        }
 
         public static void Print(string line)
         {
             log.Add(line);
             Console.WriteLine($"[{Time.time,6:F2}] {line}");
+        }
+
+        internal static void Destroy(Object obj) => destroyQueue.Add(obj);
+        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator routine) => new Coroutine(owner, routine).Step();
+
+        internal static void LoadScene(string name)
+        {
+            sceneToLoad = name;
+        }
+
+        internal static void LoadScene(int buildIndex)
+        {
+            LoadScene(buildIndex >= 0 && buildIndex < scenes.Count ? scenes[buildIndex].name : buildIndex.ToString());
+        }
+
+        internal static void Added(Component component)
+        {
+            if (!(component is MonoBehaviour) || !objects.Contains(component.gameObject)) return;
+            if (awaiting != null) awaiting.Add(component);
+            else Call(component, "Awake");
+        }
+
+        private static void Load(string name)
+        {
+            sceneToLoad = null;
+            int index = scenes.FindIndex(scene => scene.name == name);
+            if (index < 0)
+            {
+                Print($"Error: Scene '{name}' couldn't be loaded because it has not been added to the build settings");
+                return;
+            }
+            foreach (GameObject obj in objects.ToList())
+            {
+                Remove(obj);
+            }
+            coroutines.Clear();
+            touching.Clear();
+            awaiting = new List<Component>();
+            scenes[index].build();
+            List<Component> woken = awaiting;
+            awaiting = null;
+            woken.ForEach(component => Call(component, "Awake"));
+            sceneName = name;
+            Print("Scene loaded: " + name);
+        }
+
+        private static void Remove(Object obj)
+        {
+            obj.destroyed = true;
+            if (obj is GameObject gameObject)
+            {
+                objects.Remove(gameObject);
+                gameObject.components.ForEach(component => component.destroyed = true);
+            }
+            else if (obj is Component component)
+            {
+                component.gameObject.components.Remove(component);
+            }
+        }
+
+        private static IEnumerable<MonoBehaviour> Running()
+        {
+            return objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled);
+        }
+
+        // OnTriggerEnter2D on both objects when two enabled colliders on active objects begin to overlap
+        private static void Triggers()
+        {
+            List<Collider2D> colliders = objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<Collider2D>().Where(c => c.enabled).ToList();
+            var overlapping = new List<(Collider2D, Collider2D)>();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider2D a = colliders[i], b = colliders[j];
+                    Vector3 d = a.transform.position - b.transform.position;
+                    if (Math.Sqrt(d.x * d.x + d.y * d.y) >= a.radius + b.radius) continue;
+                    overlapping.Add((a, b));
+                    if (touching.Contains((a, b))) continue;
+                    foreach (MonoBehaviour behaviour in a.gameObject.components.OfType<MonoBehaviour>().ToList()) Call(behaviour, "OnTriggerEnter2D", b);
+                    foreach (MonoBehaviour behaviour in b.gameObject.components.OfType<MonoBehaviour>().ToList()) Call(behaviour, "OnTriggerEnter2D", a);
+                }
+            }
+            touching = overlapping;
+        }
+
+        // Calls the script's message, as the engine does; an exception is printed and the game goes on
+        private static void Call(Component component, string message, params object[] args)
+        {
+            MethodInfo method = component.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            try
+            {
+                method?.Invoke(component, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Print($"Exception in {component.GetType().Name}.{message}: {e.InnerException.GetType().Name}: {e.InnerException.Message}");
+            }
+        }
+
+        private class Coroutine
+        {
+            internal readonly MonoBehaviour owner;
+            private readonly IEnumerator routine;
+            internal int frame;
+            internal float resumeAt;
+
+            internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+            {
+                this.owner = owner;
+                this.routine = routine;
+            }
+
+            // Runs up to the next yield: resumes the next frame, or once WaitForSeconds' game time has passed
+            internal void Step()
+            {
+                bool running;
+                try
+                {
+                    running = routine.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Print($"Exception in {owner.GetType().Name} coroutine: {e.GetType().Name}: {e.Message}");
+                    running = false;
+                }
+                coroutines.Remove(this);
+                if (!running) return;
+                frame = Time.frameCount;
+                resumeAt = Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f);
+                coroutines.Add(this);
+            }
         }
     }
 
@@ -45,7 +239,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Engine.destroyQueue.Add(obj);
+            Engine.Destroy(obj);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -101,6 +295,7 @@ namespace UnityEngine
         {
             component.gameObject = this;
             components.Add(component);
+            Engine.Added(component);
             return component;
         }
     }
@@ -130,10 +325,7 @@ namespace UnityEngine
     {
         public void StartCoroutine(IEnumerator routine)
         {
-            if (routine.MoveNext())
-            {
-                Engine.coroutines.Add((this, routine));
-            }
+            Engine.StartCoroutine(this, routine);
         }
     }
 
@@ -309,7 +501,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static void LoadScene(string sceneName) => Engine.Print("LoadScene " + sceneName);
-        public static void LoadScene(int sceneBuildIndex) => Engine.Print("LoadScene " + sceneBuildIndex);
+        public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
+        public static void LoadScene(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex);
     }
 }
