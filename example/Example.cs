@@ -41,9 +41,11 @@ public static class Example
     public static void Play(string scene, IEnumerable<(float time, KeyCode key)> keys, float seconds)
     {
         Engine.AddScene("Main", () => Title("Main", "Title", "PlayScene"));
-        Engine.AddScene("PlayScene", PlayScene);
+        Engine.AddScene("PlayScene", () => PlayScene(false));
         Engine.AddScene("EndingWin", () => Title("EndingWin", "WinImage", "Main"));
         Engine.AddScene("EndingBad", () => Title("EndingBad", "BadImage", "Main"));
+        Engine.AddScene("GridPlayScene", () => PlayScene(true));
+        Engine.AddScene("GridTestScene", GridTestScene);
         Engine.Open(scene);
         while (Time.time < seconds)
         {
@@ -59,7 +61,8 @@ public static class Example
         SceneLoader(sceneName).nextSceneName = nextSceneName;
     }
 
-    static void PlayScene()
+    // PlayScene with GridManager2, or, in grid mode, with GridManager in its place
+    static void PlayScene(bool gridMode)
     {
         new GameObject("Main Camera").AddComponent<Camera>();
 
@@ -78,6 +81,13 @@ public static class Example
 
         GameObject bobo = SpriteObject("Bobo", new Vector3(0, 0, 0));
         bobo.AddComponent<AnimationController>().boboAnimator = bobo.AddComponent<Animator>();
+        Scenes sceneLoader = SceneLoader("PlayScene");
+        if (gridMode)
+        {
+            GridManager(bobo);
+            return;
+        }
+
         GameObject turtle = SpriteObject("Turtle", new Vector3(6f, -3f, 0));
         turtle.AddComponent<Animator>();
 
@@ -90,11 +100,29 @@ public static class Example
         grid.garageInBubbleSprite = new Sprite { name = "GarbageInBubble" };
         grid.coinBubbleAnimationController = new RuntimeAnimatorController { name = "CoinBubble" };
         grid.garbageBubbleAnimationController = new RuntimeAnimatorController { name = "GarbageBubble" };
-        grid.sceneLoader = SceneLoader("PlayScene");
+        grid.sceneLoader = sceneLoader;
         grid.playerCharacter = bobo;
         grid.turltle = turtle;
         grid.toMoveLaLas = new[] { LaLa("LaLa1", -10f, -6f, -3f), LaLa("LaLa2", -10f, -6f, -1.5f) };
         grid.toMoveLaLas2 = new[] { LaLa("LaLa3", 10f, 6f, 1f), LaLa("LaLa4", 10f, 6f, 2.5f) };
+    }
+
+    // GridManager driven by GridManagerTest, with no MIDIReader
+    static void GridTestScene()
+    {
+        new GameObject("Main Camera").AddComponent<Camera>();
+        new GameObject("GridManagerTest").AddComponent<GridManagerTest>().gridManager = GridManager(null);
+    }
+
+    static GridManager GridManager(GameObject player)
+    {
+        GridManager grid = new GameObject("GridManager").AddComponent<GridManager>();
+        grid.garbagePrefab = Prefab("Garbage", "Garbage");
+        grid.coinPrefab = Prefab("Coin", "Coin");
+        grid.garbageBubblePrefab = Prefab("GarbageBubble", "Untagged");
+        grid.coinBubblePrefab = Prefab("CoinBubble", "Untagged");
+        grid.playerCharacter = player;
+        return grid;
     }
 
     static Scenes SceneLoader(string sceneName)

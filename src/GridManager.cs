@@ -406,7 +406,7 @@ public class GridManager : MonoBehaviour
                                 }
                                 if (grid[Cellatew, Cellateh].Garbage != null && garbagePosition[Cellatew, Cellateh] == targetPosition && !garbageBubbleMovedByThisFrame[Cellatew, Cellateh])
                                 {
-                                    StartCoroutine(HandleGarbageBubbleBreakCollision(grid[x, y].CoinBubble, grid[Cellatew, Cellateh].Garbage));
+                                    StartCoroutine(HandleCoinBubbleBreakCollision(grid[x, y].CoinBubble, grid[Cellatew, Cellateh].Garbage));
                                     garbageBubbleMovedByThisFrame[Cellatew, Cellateh] = true; // 記錄垃圾泡泡已移動
                                 }
                             }

@@ -25,6 +25,7 @@ public class GridManagerTest : MonoBehaviour
         moveTimer += Time.deltaTime;
         if (moveTimer >= moveInterval)
         {
+            gridManager.MoveEntities();
             moveTimer = 0f; // Reset the timer
         }
         

@@ -158,6 +158,8 @@ public class MIDIReader : MonoBehaviour
         // Parse the MIDI file
         foreach (var note in midiFile.GetNotes()) // Get all notes in the MIDI file
         {
+            TapTempoTimes.Add((float)note.TimeAs<MetricTimeSpan>(tempoMap).TotalSeconds);
+
             if (note.NoteNumber == 60) {
                 // Get the time of the note in seconds
                 var time = note.TimeAs<MetricTimeSpan>(tempoMap);

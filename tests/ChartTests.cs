@@ -23,6 +23,7 @@ public class ChartTests
         Assert.Equal(new[] { 1, 0, 2 }, reader.GarbagePositions);
         Assert.Equal(new[] { 5f, 11f, 17f }, reader.CoinTimes);
         Assert.Equal(new[] { 1, 2, 0 }, reader.CoinPositions);
+        Assert.Equal(Enumerable.Range(1, 25).Select(beat => (float)beat), reader.TapTempoTimes);
         Assert.Equal(new[] { 20f, 25f, 21f, 23f }, new[] { reader.TurtleStartFlagTime, reader.EndGameTime, reader.LaLaMoveTime1, reader.LaLaMoveTime2 });
         Assert.Equal(Enumerable.Range(3, 16).Select(t => t - 0.25f), reader.InteractionTimes);
         Assert.Equal(Enumerable.Repeat(0.5f, 16), reader.InteractionDurations);

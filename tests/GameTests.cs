@@ -9,12 +9,12 @@ public class GameTests
 {
     static void Play(string scene, float seconds, params (float, KeyCode)[] keys) => Example.Play(scene, keys, seconds);
 
-    static void RunUntil(float seconds)
+    internal static void RunUntil(float seconds)
     {
         while (Time.time < seconds) Engine.Frame(new KeyCode[0]);
     }
 
-    static GameObject Find(string name) => Engine.Objects.FirstOrDefault(o => o.name == name);
+    internal static GameObject Find(string name) => Engine.Objects.FirstOrDefault(o => o.name == name);
     static Vector3 Cell(int x, int y) => Object.FindObjectOfType<GridManager2>().GetWorldPosition(x, y);
 
     [Fact]
