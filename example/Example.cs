@@ -12,6 +12,16 @@ using UnityEngine.Audio;
 
 public static class Example
 {
+    static Example()
+    {
+        Engine.AddScene("Main", () => Title("Main", "Title", "PlayScene"));
+        Engine.AddScene("PlayScene", () => PlayScene(false));
+        Engine.AddScene("EndingWin", () => Title("EndingWin", "WinImage", "Main"));
+        Engine.AddScene("EndingBad", () => Title("EndingBad", "BadImage", "Main"));
+        Engine.AddScene("GridPlayScene", () => PlayScene(true));
+        Engine.AddScene("GridTestScene", GridTestScene);
+    }
+
     public static void Main(string[] args)
     {
         var keys = new List<(float, KeyCode)>();
@@ -40,12 +50,6 @@ public static class Example
     // Opens the scene and runs frames until the game time in seconds; each key is down in the first frame at or after its time
     public static void Play(string scene, IEnumerable<(float time, KeyCode key)> keys, float seconds)
     {
-        Engine.AddScene("Main", () => Title("Main", "Title", "PlayScene"));
-        Engine.AddScene("PlayScene", () => PlayScene(false));
-        Engine.AddScene("EndingWin", () => Title("EndingWin", "WinImage", "Main"));
-        Engine.AddScene("EndingBad", () => Title("EndingBad", "BadImage", "Main"));
-        Engine.AddScene("GridPlayScene", () => PlayScene(true));
-        Engine.AddScene("GridTestScene", GridTestScene);
         Engine.Open(scene);
         while (Time.time < seconds)
         {
@@ -92,10 +96,7 @@ public static class Example
         turtle.AddComponent<Animator>();
 
         GridManager2 grid = new GameObject("GridManager").AddComponent<GridManager2>();
-        grid.garbagePrefab = Prefab("Garbage", "Garbage");
-        grid.coinPrefab = Prefab("Coin", "Coin");
-        grid.garbageBubblePrefab = Prefab("GarbageBubble", "Untagged");
-        grid.coinBubblePrefab = Prefab("CoinBubble", "Untagged");
+        (grid.garbagePrefab, grid.coinPrefab, grid.garbageBubblePrefab, grid.coinBubblePrefab) = Prefabs();
         grid.coinInBubbleSprite = new Sprite { name = "CoinInBubble" };
         grid.garageInBubbleSprite = new Sprite { name = "GarbageInBubble" };
         grid.coinBubbleAnimationController = new RuntimeAnimatorController { name = "CoinBubble" };
@@ -117,10 +118,7 @@ public static class Example
     static GridManager GridManager(GameObject player)
     {
         GridManager grid = new GameObject("GridManager").AddComponent<GridManager>();
-        grid.garbagePrefab = Prefab("Garbage", "Garbage");
-        grid.coinPrefab = Prefab("Coin", "Coin");
-        grid.garbageBubblePrefab = Prefab("GarbageBubble", "Untagged");
-        grid.coinBubblePrefab = Prefab("CoinBubble", "Untagged");
+        (grid.garbagePrefab, grid.coinPrefab, grid.garbageBubblePrefab, grid.coinBubblePrefab) = Prefabs();
         grid.playerCharacter = player;
         return grid;
     }
@@ -139,6 +137,12 @@ public static class Example
         obj.transform.position = position;
         obj.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
         return obj;
+    }
+
+    // The garbage, coin, garbage bubble and coin bubble prefabs
+    static (GameObject, GameObject, GameObject, GameObject) Prefabs()
+    {
+        return (Prefab("Garbage", "Garbage"), Prefab("Coin", "Coin"), Prefab("GarbageBubble", "Untagged"), Prefab("CoinBubble", "Untagged"));
     }
 
     static GameObject Prefab(string name, string tag)

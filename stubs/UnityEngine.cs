@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public static void AddScene(string name, Action build)
         {
-            scenes.RemoveAll(scene => scene.name == name);
             scenes.Add((name, build));
         }
 
@@ -87,7 +86,13 @@ namespace UnityEngine
         }
 
         internal static void Destroy(Object obj) => destroyQueue.Add(obj);
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator routine) => new Coroutine(owner, routine).Step();
+
+        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            var coroutine = new Coroutine(owner, routine);
+            coroutines.Add(coroutine);
+            coroutine.Step();
+        }
 
         internal static void LoadScene(string name)
         {
@@ -144,15 +149,21 @@ namespace UnityEngine
             }
         }
 
+        // The components of type T on the scene's active objects
+        internal static IEnumerable<T> Active<T>()
+        {
+            return objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<T>();
+        }
+
         private static IEnumerable<MonoBehaviour> Running()
         {
-            return objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled);
+            return Active<MonoBehaviour>().Where(b => b.enabled);
         }
 
         // OnTriggerEnter2D on both objects when two enabled colliders on active objects begin to overlap
         private static void Triggers()
         {
-            List<Collider2D> colliders = objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<Collider2D>().Where(c => c.enabled).ToList();
+            List<Collider2D> colliders = Active<Collider2D>().Where(c => c.enabled).ToList();
             var overlapping = new List<(Collider2D, Collider2D)>();
             for (int i = 0; i < colliders.Count; i++)
             {
@@ -210,11 +221,13 @@ namespace UnityEngine
                     Print($"Exception in {owner.GetType().Name} coroutine: {e.GetType().Name}: {e.Message}");
                     running = false;
                 }
-                coroutines.Remove(this);
-                if (!running) return;
+                if (!running)
+                {
+                    coroutines.Remove(this);
+                    return;
+                }
                 frame = Time.frameCount;
                 resumeAt = Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f);
-                coroutines.Add(this);
             }
         }
     }
@@ -244,7 +257,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            return Engine.objects.Where(o => o.activeSelf).SelectMany(o => o.components).OfType<T>().FirstOrDefault();
+            return Engine.Active<T>().FirstOrDefault();
         }
 
         // As in Unity, a destroyed object compares equal to null

@@ -7,7 +7,7 @@ using Xunit;
 
 public class GameTests
 {
-    static void Play(string scene, float seconds, params (float, KeyCode)[] keys) => Example.Play(scene, keys, seconds);
+    internal static void Play(string scene, float seconds, params (float, KeyCode)[] keys) => Example.Play(scene, keys, seconds);
 
     internal static void RunUntil(float seconds)
     {

@@ -7,8 +7,6 @@ public class GridTests
 {
     const float rowHeight = 1.125f; // 90% of the camera's 10 units of height, in 8 rows
 
-    static void Play(string scene, float seconds, params (float, KeyCode)[] keys) => Example.Play(scene, keys, seconds);
-
     [Fact]
     public void On_each_beat_items_step_down_and_bubbles_up_and_a_bubble_combines_with_its_own_type()
     {
