@@ -28,7 +28,7 @@ public class FallObject : MonoBehaviour
         }
         else
         {
-            Destroy(this);
+            Destroy(gameObject);
         }
     }
 }

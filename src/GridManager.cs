@@ -462,6 +462,7 @@ public class GridManager : MonoBehaviour
                     if (targetPosition != GetWorldPosition(x, y))
                     {
                         grid[x, y].Coin.transform.position = targetPosition;
+                        if (grid[x, y - 1].Coin != null) Destroy(grid[x, y - 1].Coin); // 到底不動的金幣由新到的金幣取代
                         // 更新新位置
                         grid[x, y - 1].Coin = grid[x, y].Coin;
                         // 移除舊位置的引用
@@ -474,6 +475,7 @@ public class GridManager : MonoBehaviour
                     if (targetPosition != GetWorldPosition(x, y))
                     {
                         grid[x, y].Garbage.transform.position = targetPosition;
+                        if (grid[x, y - 1].Garbage != null) Destroy(grid[x, y - 1].Garbage); // 到底不動的垃圾由新到的垃圾取代
                         // 更新新位置
                         grid[x, y - 1].Garbage = grid[x, y].Garbage;
                         // 移除舊位置的引用
@@ -491,7 +493,7 @@ public class GridManager : MonoBehaviour
             yield break;
 
         // 觸發泡泡的 "BubbleCombine" 動畫
-        coinBubbleAnimator.SetTrigger("BubbleCombine");
+        coinBubble.GetComponent<Animator>().SetTrigger("BubbleCombine");
 
         // 銷毀金幣
         Destroy(coin);
@@ -533,7 +535,7 @@ public class GridManager : MonoBehaviour
             yield break;
 
         // 觸發泡泡的 "BubbleCombine" 動畫
-        garageBubbleAnimator.SetTrigger("BubbleCombine");
+        garbageBubble.GetComponent<Animator>().SetTrigger("BubbleCombine");
 
         // 銷毀金幣
         Destroy(coin);
@@ -572,9 +574,9 @@ public class GridManager : MonoBehaviour
     private IEnumerator HandleCoinBubbleBreakCollision(GameObject bubble, GameObject otherObject)
     {
         // 觸發泡泡和其他物件的破裂動畫
-        if (coinBubbleAnimator != null)
+        if (bubble.GetComponent<Animator>() != null)
         {
-            coinBubbleAnimator.SetTrigger("BubbleBreak");
+            bubble.GetComponent<Animator>().SetTrigger("BubbleBreak");
             float animationDuration = 0.3f; // 根據實際動畫長度設置
             yield return new WaitForSeconds(animationDuration);
         }
@@ -585,9 +587,9 @@ public class GridManager : MonoBehaviour
     private IEnumerator HandleGarbageBubbleBreakCollision(GameObject bubble, GameObject otherObject)
     {
         // 觸發泡泡和其他物件的破裂動畫
-        if (garageBubbleAnimator != null)
+        if (bubble.GetComponent<Animator>() != null)
         {
-            garageBubbleAnimator.SetTrigger("BubbleBreak");
+            bubble.GetComponent<Animator>().SetTrigger("BubbleBreak");
             float animationDuration = 0.3f; // 根據實際動畫長度設置
             yield return new WaitForSeconds(animationDuration);
         }

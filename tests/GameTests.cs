@@ -47,6 +47,10 @@ public class GameTests
         Vector3 garbage = Find("Garbage(Clone)").transform.position;
         Assert.Equal(Cell(1, 7).x, garbage.x);
         Assert.Equal(Cell(1, 7).y - 2.5f, garbage.y, 0.05f);
+
+        Find("Garbage(Clone)").transform.position = new Vector3(garbage.x, -20.1f, 0);
+        RunUntil(4.6f);
+        Assert.Null(Find("Garbage(Clone)"));
     }
 
     [Fact]

@@ -16,23 +16,35 @@ public class GridTests
         Assert.False(grid.IsCellEmpty(1, 2));
         Assert.True(grid.IsCellEmpty(1, 3));
         Vector3 garbage = Find("Garbage(Clone)").transform.position;
-        Vector3 bubble = Find("GarbageBubble(Clone)").transform.position;
+        GameObject catching = Find("GarbageBubble(Clone)");
+        catching.name = "Catching";
+        Vector3 bubble = catching.transform.position;
+        grid.SpawnGarbageBubble(2); // the last bubble sent is another one
 
         RunUntil(5.5f);
         Assert.Equal(garbage.y - rowHeight, Find("Garbage(Clone)").transform.position.y, 0.001f);
-        Assert.Equal(bubble.y + rowHeight, Find("GarbageBubble(Clone)").transform.position.y, 0.001f);
+        Assert.Equal(bubble.y + rowHeight, catching.transform.position.y, 0.001f);
 
         RunUntil(6.1f);
-        Assert.Contains("GarbageBubble(Clone) Animator: BubbleCombine", Engine.log);
+        Assert.Contains("Catching Animator: BubbleCombine", Engine.log);
         Assert.Null(Find("Garbage(Clone)"));
+
+        grid.SpawnCoinBubble(1);
+        Engine.Objects.Last(o => o.name == "CoinBubble(Clone)").name = "CatchingCoin";
+        grid.SpawnCoinBubble(2);
+        RunUntil(9.1f);
+        Assert.Contains("CatchingCoin Animator: BubbleCombine", Engine.log);
     }
 
     [Fact]
     public void A_bubble_that_meets_the_other_type_breaks()
     {
-        Play("GridPlayScene", 6.5f, (4f, KeyCode.K));
-        Assert.Contains("CoinBubble(Clone) Animator: BubbleBreak", Engine.log);
-        Assert.Null(Find("CoinBubble(Clone)"));
+        Play("GridPlayScene", 5.5f, (4f, KeyCode.K));
+        Find("CoinBubble(Clone)").name = "Breaking";
+        Object.FindObjectOfType<GridManager>().SpawnCoinBubble(0); // the last bubble sent is another one
+        RunUntil(6.5f);
+        Assert.Contains("Breaking Animator: BubbleBreak", Engine.log);
+        Assert.Null(Find("Breaking"));
         Assert.NotNull(Find("Garbage(Clone)"));
     }
 
@@ -55,5 +67,8 @@ public class GridTests
         Assert.True(garbage[0].x < garbage[1].x && garbage[1].x < garbage[2].x);
         Assert.Equal(garbage[1].y - rowHeight, garbage[0].y, 0.001f);
         Assert.Equal(garbage[2].y - rowHeight, garbage[1].y, 0.001f);
+
+        RunUntil(12.5f); // the first three are at the bottom, and the next three have come down on them
+        Assert.Equal(3, Engine.Objects.Count(o => o.name == "Garbage(Clone)" && o.transform.position.y < -3.9f));
     }
 }
