@@ -395,19 +395,19 @@ public class GridManager : MonoBehaviour
                     if (targetPosition != GetWorldPosition(x, y))
                     {
                         grid[x, y].CoinBubble.transform.position = targetPosition;
-                        for (int Cellateh = 0; Cellateh < gridHeight; Cellateh++)
+                        for (int itemY = 0; itemY < gridHeight; itemY++)
                         {
-                            for (int Cellatew = 0; Cellatew < gridWidth; Cellatew++)
+                            for (int itemX = 0; itemX < gridWidth; itemX++)
                             {
-                                if (grid[Cellatew, Cellateh].Coin != null && coinPosition[Cellatew, Cellateh] == targetPosition && !garbageBubbleMovedByThisFrame[Cellatew, Cellateh])
+                                if (grid[itemX, itemY].Coin != null && coinPosition[itemX, itemY] == targetPosition && !garbageBubbleMovedByThisFrame[itemX, itemY])
                                 {
-                                    StartCoroutine(HandleCoinCollision(grid[x, y].CoinBubble, grid[Cellatew, Cellateh].Coin));
-                                    garbageBubbleMovedByThisFrame[Cellatew, Cellateh] = true; // 記錄金幣泡泡已移動
+                                    StartCoroutine(HandleCoinCollision(grid[x, y].CoinBubble, grid[itemX, itemY].Coin));
+                                    garbageBubbleMovedByThisFrame[itemX, itemY] = true; // 記錄金幣泡泡已移動
                                 }
-                                if (grid[Cellatew, Cellateh].Garbage != null && garbagePosition[Cellatew, Cellateh] == targetPosition && !garbageBubbleMovedByThisFrame[Cellatew, Cellateh])
+                                if (grid[itemX, itemY].Garbage != null && garbagePosition[itemX, itemY] == targetPosition && !garbageBubbleMovedByThisFrame[itemX, itemY])
                                 {
-                                    StartCoroutine(HandleCoinBubbleBreakCollision(grid[x, y].CoinBubble, grid[Cellatew, Cellateh].Garbage));
-                                    garbageBubbleMovedByThisFrame[Cellatew, Cellateh] = true; // 記錄垃圾泡泡已移動
+                                    StartCoroutine(HandleCoinBubbleBreakCollision(grid[x, y].CoinBubble, grid[itemX, itemY].Garbage));
+                                    garbageBubbleMovedByThisFrame[itemX, itemY] = true; // 記錄垃圾泡泡已移動
                                 }
                             }
                         }
@@ -424,19 +424,19 @@ public class GridManager : MonoBehaviour
                     if (targetPosition != GetWorldPosition(x, y))
                     {
                         grid[x, y].GarbageBubble.transform.position = targetPosition;
-                        for (int Cellateh = 0; Cellateh < gridHeight; Cellateh++)
+                        for (int itemY = 0; itemY < gridHeight; itemY++)
                         {
-                            for (int Cellatew = 0; Cellatew < gridWidth; Cellatew++)
+                            for (int itemX = 0; itemX < gridWidth; itemX++)
                             {
-                                if (grid[Cellatew, Cellateh].Garbage != null && garbagePosition[Cellatew, Cellateh] == targetPosition && !garbageBubbleMovedByThisFrame[Cellatew, Cellateh])
+                                if (grid[itemX, itemY].Garbage != null && garbagePosition[itemX, itemY] == targetPosition && !garbageBubbleMovedByThisFrame[itemX, itemY])
                                 {
-                                    StartCoroutine(HandleGarbageCollision(grid[x, y].GarbageBubble, grid[Cellatew, Cellateh].Garbage));
-                                    garbageBubbleMovedByThisFrame[Cellatew, Cellateh] = true; // 記錄垃圾泡泡已移動
+                                    StartCoroutine(HandleGarbageCollision(grid[x, y].GarbageBubble, grid[itemX, itemY].Garbage));
+                                    garbageBubbleMovedByThisFrame[itemX, itemY] = true; // 記錄垃圾泡泡已移動
                                 }
-                                if (grid[Cellatew, Cellateh].Coin != null && coinPosition[Cellatew, Cellateh] == targetPosition && !garbageBubbleMovedByThisFrame[Cellatew, Cellateh])
+                                if (grid[itemX, itemY].Coin != null && coinPosition[itemX, itemY] == targetPosition && !garbageBubbleMovedByThisFrame[itemX, itemY])
                                 {
-                                    StartCoroutine(HandleGarbageBubbleBreakCollision(grid[x, y].GarbageBubble, grid[Cellatew, Cellateh].Coin));
-                                    garbageBubbleMovedByThisFrame[Cellatew, Cellateh] = true; // 記錄垃圾泡泡已移動
+                                    StartCoroutine(HandleGarbageBubbleBreakCollision(grid[x, y].GarbageBubble, grid[itemX, itemY].Coin));
+                                    garbageBubbleMovedByThisFrame[itemX, itemY] = true; // 記錄垃圾泡泡已移動
                                 }
                             }
                         }
