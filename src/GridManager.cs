@@ -680,10 +680,10 @@ public class GridManager : MonoBehaviour
             {
                 // 在互動範圍內繪製一個圓圈
                 // 計算圓圈的世界座標 (在左下角處繪製圓圈)
-                float circleX = -Camera.main.orthographicSize + cameraHeight * 0.1f; // 靠近下方
-                float circleY = -Camera.main.orthographicSize * Camera.main.aspect + 0.5f; // 靠近左方
+                float circleY = -Camera.main.orthographicSize + cameraHeight * 0.1f; // 靠近下方
+                float circleX = -Camera.main.orthographicSize * Camera.main.aspect + 0.5f; // 靠近左方
 
-                Gizmos.DrawSphere(new Vector3(circleY, circleX, 0), 0.2f);
+                Gizmos.DrawSphere(new Vector3(circleX, circleY, 0), 0.2f);
                 break; // 只繪製一個圓圈
             }
         }
