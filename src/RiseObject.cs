@@ -90,8 +90,8 @@ public class RiseObject : MonoBehaviour
                 bubbleCollider.enabled = false;
             }
 
-            Vector3 bottomRight = Camera.main.ViewportToWorldPoint(new Vector3(0, 0, Camera.main.nearClipPlane));
-            Vector3 targetPosition = new Vector3(bottomRight.x - 1f, bottomRight.y - 1f, bubble.transform.position.z);
+            Vector3 bottomLeft = Camera.main.ViewportToWorldPoint(new Vector3(0, 0, Camera.main.nearClipPlane));
+            Vector3 targetPosition = new Vector3(bottomLeft.x - 1f, bottomLeft.y - 1f, bubble.transform.position.z);
 
             float duration = 1.5f; // Duration of the movement
             float elapsedTime = 0f;
