@@ -32,7 +32,7 @@ public class GridManager : MonoBehaviour
     private int playerScore = 0; // 玩家分數
     private Animator boboAnimator; // 玩家角色的動畫控制器
     private Animator coinBubbleAnimator; // 金幣泡泡的動畫控制器
-    private Animator garageBubbleAnimator; // 垃圾泡泡的動畫控制器
+    private Animator garbageBubbleAnimator; // 垃圾泡泡的動畫控制器
 
     private void Start()
     {
@@ -240,8 +240,8 @@ public class GridManager : MonoBehaviour
         }
         GameObject garbageBubble = Instantiate(garbageBubblePrefab, GetWorldPosition(x, 1), Quaternion.identity);
         // 設置泡泡的動畫控制器
-        garageBubbleAnimator = garbageBubble.AddComponent<Animator>();
-        garageBubbleAnimator.runtimeAnimatorController = garbageBubbleAnimationController;
+        garbageBubbleAnimator = garbageBubble.AddComponent<Animator>();
+        garbageBubbleAnimator.runtimeAnimatorController = garbageBubbleAnimationController;
         grid[x, 1].GarbageBubble = garbageBubble;
         grid[x, 1].isNew = true;
     }

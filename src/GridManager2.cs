@@ -37,7 +37,7 @@ public class GridManager2 : MonoBehaviour
 
     private Animator boboAnimator; //Reference to the animator on the playerCharacter
     private Animator coinBubbleAnimator;
-    private Animator garageBubbleAnimator;
+    private Animator garbageBubbleAnimator;
 
     private bool ToMoveLaLa1Triggerd = false;
 
@@ -221,13 +221,13 @@ public class GridManager2 : MonoBehaviour
             SoundManager.Instance.PlaySFX("Correct");
         }
         GameObject newBubble = Instantiate(garbageBubblePrefab, GetWorldPosition(x, 1), Quaternion.identity);
-        garageBubbleAnimator = newBubble.AddComponent<Animator>();
-        garageBubbleAnimator.runtimeAnimatorController = garbageBubbleAnimationController;
+        garbageBubbleAnimator = newBubble.AddComponent<Animator>();
+        garbageBubbleAnimator.runtimeAnimatorController = garbageBubbleAnimationController;
         grid[x, 1].GarbageBubble = newBubble;
         grid[x, 1].isNew = true;
 
         RiseObject riseObject = newBubble.AddComponent<RiseObject>();
-        riseObject.Initialize(this, x, 1, "Garbage", garageBubbleAnimator);
+        riseObject.Initialize(this, x, 1, "Garbage", garbageBubbleAnimator);
     }
 
     public void SpawnCoinBubble(int x) {
