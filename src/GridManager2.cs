@@ -118,7 +118,7 @@ public class GridManager2 : MonoBehaviour
             // Load the next scene
 
             int totalScore = midiReader.CoinPositions.Count + midiReader.GarbagePositions.Count;
-            float winRatio = ((float)ScoreDisplay.Instance.score / (float)totalScore);
+            float winRatio = (float)ScoreDisplay.Instance.score / totalScore;
 
             if (winRatio > 0.6) {
                 sceneLoader.LoadSceneWithName("EndingWin");
