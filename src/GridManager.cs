@@ -528,17 +528,17 @@ public class GridManager : MonoBehaviour
         }
     }
 
-    // 添加新的協程處理垃圾泡泡與金幣的碰撞
-    private IEnumerator HandleGarbageCollision(GameObject garbageBubble, GameObject coin)
+    // 添加新的協程處理垃圾泡泡與垃圾的碰撞
+    private IEnumerator HandleGarbageCollision(GameObject garbageBubble, GameObject garbage)
     {
-        if (garbageBubble == null || coin == null)
+        if (garbageBubble == null || garbage == null)
             yield break;
 
         // 觸發泡泡的 "BubbleCombine" 動畫
         garbageBubble.GetComponent<Animator>().SetTrigger("BubbleCombine");
 
-        // 銷毀金幣
-        Destroy(coin);
+        // 銷毀垃圾
+        Destroy(garbage);
 
         // 等待動畫播放完畢
         yield return new WaitForSeconds(0.5f);
